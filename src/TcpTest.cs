@@ -274,9 +274,8 @@ namespace TcpTest
 
             byte[] WriteBuffer;
             string sMessage = ClientMessage.Text;
-            // Tags become control characters before <LRC> is replaced. As a result the checksum
-            // covers the bytes actually sent, including the literal "<LRC>" text still in the
-            // string at that moment.
+            // Tags become control characters before <LRC> is replaced, so the checksum covers
+            // the bytes actually sent, without the "<LRC>" placeholder itself.
             sMessage = sMessage.Replace("<ACK>", Encoding.ASCII.GetString(new byte[] { 0x06 }));
             sMessage = sMessage.Replace("<NAK>", Encoding.ASCII.GetString(new byte[] { 0x15 }));
             sMessage = sMessage.Replace("<STX>", Encoding.ASCII.GetString(new byte[] { 0x02 }));
@@ -284,7 +283,7 @@ namespace TcpTest
             sMessage = sMessage.Replace("<ENQ>", Encoding.ASCII.GetString(new byte[] { 0x05 }));
             sMessage = sMessage.Replace("<CR>", Encoding.ASCII.GetString(new byte[] { 0x0d }));
             sMessage = sMessage.Replace("<LF>", Encoding.ASCII.GetString(new byte[] { 0x0a }));
-            sMessage = sMessage.Replace("<LRC>", GenerateLRC(sMessage).ToString());
+            sMessage = sMessage.Replace("<LRC>", GenerateLRC(sMessage.Replace("<LRC>", "")).ToString());
 
             try
             {
@@ -589,7 +588,7 @@ namespace TcpTest
             sMessage = sMessage.Replace("<ENQ>", Encoding.ASCII.GetString(new byte[] { 0x05 }));
             sMessage = sMessage.Replace("<CR>", Encoding.ASCII.GetString(new byte[] { 0x0d }));
             sMessage = sMessage.Replace("<LF>", Encoding.ASCII.GetString(new byte[] { 0x0a }));
-            sMessage = sMessage.Replace("<LRC>", GenerateLRC(sMessage).ToString());
+            sMessage = sMessage.Replace("<LRC>", GenerateLRC(sMessage.Replace("<LRC>", "")).ToString());
             try
             {
 
