@@ -247,10 +247,11 @@ namespace TcpTest
                     return;
                 }
 
-                sClientIP = ClientIP.Text.Trim();
+                // The text boxes belong to the UI thread, so they are read there on each attempt.
                 // int.Parse throws on a non-numeric port. The catch reports the error, and the
                 // attempt repeats on the next tick.
-                iClientPort = int.Parse(ClientPort.Text);
+                sClientIP = (string)this.Invoke(new Func<string>(() => ClientIP.Text.Trim()));
+                iClientPort = int.Parse((string)this.Invoke(new Func<string>(() => ClientPort.Text)));
                 this.WriteLB_Invoker("Client", "TcpClient Reconnect");
                 // The TcpClient constructor connects synchronously, so the worker blocks here
                 // until it connects or fails.
@@ -531,7 +532,7 @@ namespace TcpTest
                 // health. Otherwise it accepts a waiting client.
                 if (instTcpListener == null)
                 {
-                    iListenerPort = int.Parse(ListenerPort.Text);
+                    iListenerPort = int.Parse((string)this.Invoke(new Func<string>(() => ListenerPort.Text)));
                     instTcpListener = new TcpListener(IPAddress.Any, iListenerPort);
                     instTcpListener.Start();
                     this.WriteLB_Invoker("Listener", "Listener starts Listening");
