@@ -374,18 +374,20 @@ namespace TcpTest
         /// <summary>
         /// The stream is closed before its client. Fields are set to null so the reader and worker
         /// threads treat the link as down. "TcpClient Killed" is logged only when a client existed.
+        /// The UI, worker and reader threads may kill at the same moment, so each field is taken
+        /// and nulled in one Interlocked.Exchange, and only the caller that took it closes it.
         /// </summary>
         private void TcpClientKillNetwork()
         {
-            if (nsTcpClient != null)
+            NetworkStream nsTmp = Interlocked.Exchange(ref nsTcpClient, null);
+            if (nsTmp != null)
             {
-                nsTcpClient.Close();
-                nsTcpClient = null;
+                nsTmp.Close();
             }
-            if (instTcpClient != null)
+            TcpClient instTmp = Interlocked.Exchange(ref instTcpClient, null);
+            if (instTmp != null)
             {
-                instTcpClient.Close();
-                instTcpClient = null;
+                instTmp.Close();
                 this.WriteLB_Invoker("Client", "TcpClient Killed");
             }
         }
@@ -674,24 +676,25 @@ namespace TcpTest
 
         /// <summary>
         /// Peer stream, then peer client, then listener. Nulling instTcpListener makes the next
-        /// worker pass start listening again while bListenerTryToListen is set.
+        /// worker pass start listening again while bListenerTryToListen is set. As in
+        /// TcpClientKillNetwork, each field is taken by one caller only through Interlocked.Exchange.
         /// </summary>
         private void TcpListenerKillNetwork()
         {
-            if (nsTcpListenerPeer != null)
+            NetworkStream nsTmp = Interlocked.Exchange(ref nsTcpListenerPeer, null);
+            if (nsTmp != null)
             {
-                nsTcpListenerPeer.Close();
-                nsTcpListenerPeer = null;
+                nsTmp.Close();
             }
-            if (instTcpListenerPeer != null)
+            TcpClient instPeerTmp = Interlocked.Exchange(ref instTcpListenerPeer, null);
+            if (instPeerTmp != null)
             {
-                instTcpListenerPeer.Close();
-                instTcpListenerPeer = null;
+                instPeerTmp.Close();
             }
-            if (instTcpListener != null)
+            TcpListener instListenerTmp = Interlocked.Exchange(ref instTcpListener, null);
+            if (instListenerTmp != null)
             {
-                instTcpListener.Stop();
-                instTcpListener = null;
+                instListenerTmp.Stop();
                 this.WriteLB_Invoker("Listener", "TcpListener Killed");
             }
         }
