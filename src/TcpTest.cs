@@ -341,11 +341,13 @@ namespace TcpTest
                     ReadBuffer.Initialize();
                     // A single read returns at most 255 bytes. Longer or split messages therefore
                     // appear as several list lines and several log entries.
+                    // Read returns 0 once the server has closed. Such a read is skipped, and the
+                    // loop continues until the CloseWait check kills the link.
                     iBytes = nsTcpClient.Read(ReadBuffer, 0, 255);
+                    if (iBytes == 0) { Thread.Sleep(50); continue; }
                     sMessage = Encoding.ASCII.GetString(ReadBuffer, 0, iBytes);
-                    // logRaw.txt gets the raw bytes only for non-empty reads. log.txt below gets a
-                    // line for every read, with control characters shown as tags. Both paths are
-                    // relative to the working directory.
+                    // logRaw.txt gets the raw bytes. log.txt below gets the same read with control
+                    // characters shown as tags. Both paths are relative to the working directory.
                     if (sMessage != "") { using (StreamWriter w = File.AppendText("logRaw.txt")) { Log(sMessage, w); } }
 
                     foreach (char cTmp in sMessage)
@@ -639,9 +641,10 @@ namespace TcpTest
                     ReadBuffer.Initialize();
                     sMessage = null;
                     iBytes = 0;
-                    // Read returns 0 once the peer has closed. In that case an empty line is
-                    // logged and the loop continues until the CloseWait check kills the link.
+                    // Read returns 0 once the peer has closed. Such a read is skipped, and the loop
+                    // continues until the CloseWait check kills the link.
                     iBytes = nsTcpListenerPeer.Read(ReadBuffer, 0, 255);
+                    if (iBytes == 0) { Thread.Sleep(50); continue; }
                     sMessage = Encoding.ASCII.GetString(ReadBuffer, 0, iBytes);
                     if (sMessage != "") { using (StreamWriter w = File.AppendText("logRaw.txt")) { Log(sMessage, w); } }
 
