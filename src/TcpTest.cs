@@ -348,7 +348,7 @@ namespace TcpTest
                     sMessage = Encoding.ASCII.GetString(ReadBuffer, 0, iBytes);
                     // logRaw.txt gets the raw bytes. log.txt below gets the same read with control
                     // characters shown as tags. Both paths are relative to the working directory.
-                    if (sMessage != "") { using (StreamWriter w = File.AppendText("logRaw.txt")) { Log(sMessage, w); } }
+                    using (StreamWriter w = File.AppendText("logRaw.txt")) { Log(sMessage, w); }
 
                     foreach (char cTmp in sMessage)
                     {
@@ -646,7 +646,7 @@ namespace TcpTest
                     iBytes = nsTcpListenerPeer.Read(ReadBuffer, 0, 255);
                     if (iBytes == 0) { Thread.Sleep(50); continue; }
                     sMessage = Encoding.ASCII.GetString(ReadBuffer, 0, iBytes);
-                    if (sMessage != "") { using (StreamWriter w = File.AppendText("logRaw.txt")) { Log(sMessage, w); } }
+                    using (StreamWriter w = File.AppendText("logRaw.txt")) { Log(sMessage, w); }
 
                     foreach (char cTmp in sMessage)
                     {
